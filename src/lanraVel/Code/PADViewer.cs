@@ -111,7 +111,7 @@ namespace lanraVel
 				Split = Split.Insert(i, ":");
 			}
 #pragma warning disable XI0001 // Environment.GetFolderPath(SpecialFolder.Personal) can return an unexpected value on some platforms
-			var folder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+			var folder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
 #pragma warning restore XI0001 // Environment.GetFolderPath(SpecialFolder.Personal) can return an unexpected value on some platforms
 			db = new SQLiteAsyncConnection(System.IO.Path.Combine(folder, CurrentPAD.DeviceUUID + ".db"));
 			db.CreateTableAsync<Record>();
@@ -292,7 +292,7 @@ namespace lanraVel
 				return;
 			}
 			List<Record> Records = new List<Record>();
-			foreach (var row in Result.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries))
+			foreach (var row in Result.Split(new[] { System.Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries))
 			{
 				try
 				{

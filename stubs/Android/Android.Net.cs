@@ -1,0 +1,24 @@
+// Stand-in for Android.Net (see README): the device is always connected; the network is .NET's own.
+namespace Android.Net
+{
+	public class ConnectivityManager : Java.Lang.Object
+	{
+		public NetworkInfo ActiveNetworkInfo { get; } = new NetworkInfo();
+	}
+
+	public class NetworkInfo
+	{
+		public bool IsConnected => true;
+	}
+
+	public class Uri
+	{
+		private readonly string uri;
+
+		private Uri(string uri) { this.uri = uri; }
+
+		public static Uri FromFile(Java.IO.File file) { return new Uri("file://" + file.AbsolutePath); }
+
+		public override string ToString() { return uri; }
+	}
+}

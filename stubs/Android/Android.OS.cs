@@ -1,0 +1,24 @@
+// Stand-in for Android.OS (see README): the device's storage under $HOME and its power.
+namespace Android.OS
+{
+	public class Bundle { }
+
+	public static class Environment
+	{
+		public const string DirectoryDownloads = "Download";
+
+		public static Java.IO.File GetExternalStoragePublicDirectory(string type)
+		{
+			var folder = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile), type);
+			System.IO.Directory.CreateDirectory(folder);
+			return new Java.IO.File(folder);
+		}
+	}
+
+	public static class Process
+	{
+		public static int MyPid() { return System.Environment.ProcessId; }
+
+		public static void KillProcess(int pid) { Android.App.Device.TurnOff(); }
+	}
+}

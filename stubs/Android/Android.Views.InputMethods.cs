@@ -1,0 +1,5 @@
+// Stand-in for Android.Views.InputMethods (see README): only what lanraVel calls.
+namespace Android.Views.InputMethods
+{
+	public enum ImeAction { Done = 6 }
+}
