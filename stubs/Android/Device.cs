@@ -49,6 +49,7 @@ namespace Android.App
 				ui = new Thread(Loop) { IsBackground = true };
 				ui.Start();
 			}
+			Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Documents"));
 			resource = mainLauncher.Assembly.GetType(mainLauncher.Namespace + ".Resource");
 			resources = resource.GetNestedTypes().SelectMany(t => t.GetFields().Select(f => (Id: (int)f.GetRawConstantValue(), Path: (t.Name == "Animation" ? "anim" : t.Name.ToLower()) + "/" + f.Name))).ToDictionary(r => r.Id, r => r.Path);
 			OnUi(() =>
@@ -196,7 +197,12 @@ namespace Android.App
 
 		private static void Launch(Intent intent)
 		{
-			if (Top != null && Top.GetType().GetCustomAttribute<ActivityAttribute>()?.NoHistory == true) { Finish(Top); }
+			var below = Top;
+			if (below != null && below.GetType().GetCustomAttribute<ActivityAttribute>()?.NoHistory == true)
+			{
+				Stack.Remove(below);
+				below.Destroy();
+			}
 			var activity = (Activity)Activator.CreateInstance(intent.Component);
 			activity.Intent = intent;
 			Stack.Add(activity);
