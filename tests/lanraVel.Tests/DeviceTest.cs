@@ -54,7 +54,7 @@ namespace lanraVel.Tests
 		// Attende che lo schermo mostri il testo
 		protected void Shows(string text) { Wait(() => Do("screen").Contains(text), text); }
 
-		private void Wait(Func<bool> done, string text)
+		protected void Wait(Func<bool> done, string text = "")
 		{
 			for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end; Thread.Sleep(100))
 			{
