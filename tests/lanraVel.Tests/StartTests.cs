@@ -42,6 +42,16 @@ namespace lanraVel.Tests
 		}
 
 		[Fact]
+		public void TheHostStartsTheAppAndReadsCommands()
+		{
+			Console.SetIn(new StringReader("screen\nquit\n"));
+			System.Reflection.Assembly.Load("Device").EntryPoint.Invoke(null, new object[] { new string[0] });
+			Printed("Activity: SplashActivity");
+			Printed("[SplashActivity] lanraVel\n- LinearLayout\n  - TextView \"lanraVel\"");
+			Printed("Dispositivo spento");
+		}
+
+		[Fact]
 		public void StartOpensTheMainScreenAndSignup()
 		{
 			Device.Start(typeof(SplashActivity));
