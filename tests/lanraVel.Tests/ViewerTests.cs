@@ -49,7 +49,7 @@ namespace lanraVel.Tests
 		[Fact]
 		public void HistoryAndChartOfTheChosenDay()
 		{
-			Open((1500, "300,800,1,18.5,-1000,-1000"), (12, "250,600,1,19.0,-1000,-1000"), (2, "200,650,0,19.5,-1000,-1000"));
+			Open((1440, "300,800,1,18.5,-1000,-1000"), (12, "250,600,1,19.0,-1000,-1000"), (2, "200,650,0,19.5,-1000,-1000"));
 			Printed("OttieniDB.php?pad=AABBCCDDEEFF&fromdate=" + DateTime.Today.AddDays(-365).ToString("yyyy-MM-dd"));
 			Shows("lbl_InfoDiffW TextView \"Prelievo da Rete (W)\" color=#FFFF0000");
 			Shows("lbl_Stato TextView \"Pausa\"");
