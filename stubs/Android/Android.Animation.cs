@@ -7,7 +7,7 @@ namespace Android.Animation
 
 	public class ArgbEvaluator : ITypeEvaluator { }
 
-	public enum ValueAnimatorRepeatMode { Restart = 1, Reverse = 2 }
+	public enum ValueAnimatorRepeatMode { Reverse = 2 }
 
 	public class ObjectAnimator
 	{

@@ -64,10 +64,9 @@ namespace Android.Views
 			public const int MatchParent = -1;
 			public const int WrapContent = -2;
 
-			public LayoutParams(int width, int height) { Width = width; Height = height; }
+			public LayoutParams(int width, int height) { Width = width; }
 
 			public int Width { get; set; }
-			public int Height { get; set; }
 		}
 	}
 

@@ -13,7 +13,7 @@ namespace Android.Widget
 		private string text = "";
 
 		public virtual string Text { get => text; set => text = value ?? ""; }
-		public int CurrentTextColor { get; private set; } = Android.Graphics.Color.Black;
+		internal int CurrentTextColor { get; private set; } = Android.Graphics.Color.Black;
 
 		public void SetTextColor(Android.Graphics.Color color) { CurrentTextColor = color; }
 
