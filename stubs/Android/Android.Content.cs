@@ -36,7 +36,7 @@ namespace Android.Content
 	public enum FileCreationMode { Private = 0 }
 
 	[Flags]
-	public enum ActivityFlags { NewTask = 268435456 }
+	public enum ActivityFlags { GrantReadUriPermission = 1, NewTask = 268435456 }
 
 	public class Intent
 	{
@@ -45,6 +45,7 @@ namespace Android.Content
 		internal readonly Type Component;
 		internal readonly string Action;
 		internal string Data;
+		internal ActivityFlags Flags;
 		private readonly Dictionary<string, object> extras = new Dictionary<string, object>();
 
 		public Intent(Context packageContext, Type type) { Component = type; }
@@ -55,7 +56,7 @@ namespace Android.Content
 		public string GetStringExtra(string name) { return extras.TryGetValue(name, out var value) ? value as string : null; }
 		public bool GetBooleanExtra(string name, bool defaultValue) { return extras.TryGetValue(name, out var value) ? (bool)value : defaultValue; }
 		public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data + " " + type; return this; }
-		public Intent AddFlags(ActivityFlags flags) { return this; }
+		public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
 	}
 
 	public interface ISharedPreferences

@@ -15,7 +15,7 @@ namespace Android.Net
 	{
 		private readonly string uri;
 
-		private Uri(string uri) { this.uri = uri; }
+		internal Uri(string uri) { this.uri = uri; }
 
 		public static Uri FromFile(Java.IO.File file) { return new Uri("file://" + file.AbsolutePath); }
 

@@ -3,6 +3,11 @@ namespace Android.OS
 {
 	public class Bundle { }
 
+	public class FileUriExposedException : System.Exception
+	{
+		public FileUriExposedException(string message) : base(message) { }
+	}
+
 	public static class Environment
 	{
 		public const string DirectoryDownloads = "Download";

@@ -191,7 +191,12 @@ namespace Android.App
 
 		internal static void StartActivity(Intent intent)
 		{
-			if (intent.Component == null) { Print("Intent: " + intent.Action + " " + intent.Data); }
+			if (intent.Component == null)
+			{
+				// L'app punta ad Android 7 e oltre (targetSdkVersion 28): un file:// non esce dall'app
+				if (intent.Data.StartsWith("file://")) { throw new Android.OS.FileUriExposedException(intent.Data.Split(' ')[0] + " exposed beyond app through Intent.getData()"); }
+				Print("Intent: " + intent.Action + " " + intent.Data + " " + intent.Flags);
+			}
 			else { Post(() => Launch(intent)); }
 		}
 

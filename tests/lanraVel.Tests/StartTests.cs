@@ -101,7 +101,34 @@ namespace lanraVel.Tests
 			Assert.DoesNotContain("Non ora", Log);
 			Assert.False(File.Exists(old));
 			Do("dialog positive");
-			Printed("Intent: android.intent.action.VIEW file://" + Home + "/Download/com.lanravel-v1.1.apk application/vnd.android.package-archive");
+			Printed("Intent: android.intent.action.VIEW content://com.lanravel.fileprovider/download/com.lanravel-v1.1.apk application/vnd.android.package-archive GrantReadUriPermission, NewTask");
+		}
+
+		[Fact]
+		public void AFailedDownloadOpensTheMainScreen()
+		{
+			Update("1.1", "1", null);
+			File.Delete(Path.Combine(Folder, "APK", "com.lanravel-v1.1.apk"));
+			Device.Start(typeof(SplashActivity));
+			Printed("Dialog: Consentire a lanraVel");
+			Do("dialog positive");
+			Printed("Dialog: Nuovo aggiornamento obbligatorio disponibile!");
+			Do("dialog positive");
+			Printed("Activity: MainActivity");
+		}
+
+		[Fact]
+		public void AFailedStatusOrVersionRequestIsNoAnswer()
+		{
+			File.Delete(Path.Combine(Folder, "LatestVersion.txt"));
+			Device.Start(typeof(SplashActivity));
+			Printed("Dialog: Consentire a lanraVel");
+			Do("dialog negative");
+			Printed("Activity: MainActivity");
+			Assert.DoesNotContain("aggiornamento", Log);
+			File.Delete(Path.Combine(Folder, "ServiceOnline.txt"));
+			Device.Start(typeof(SplashActivity));
+			Printed("Dialog: Errore di connessione");
 		}
 
 		[Fact]

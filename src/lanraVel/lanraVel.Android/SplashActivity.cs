@@ -89,6 +89,7 @@ namespace lanraVel
                     string WEBlink = MainActivity.Website + "ServiceOnline.txt";
                     string response1 = await GETRequest(WEBlink);
                     response = response1;
+                    isOnline = response != "";
                 }
 
                 DismissDialog(progress);
@@ -184,7 +185,7 @@ namespace lanraVel
                 }
                 DismissDialog(progress);
 
-                if (CurrentVersion != NewVersion)
+                if (NewVersion != "" && CurrentVersion != NewVersion)
                 {
                     //Show available update.
                     var alert = new AlertDialog.Builder(this);
@@ -260,6 +261,10 @@ namespace lanraVel
                     WebClient client = new WebClient();
                     client.DownloadDataCompleted += new DownloadDataCompletedEventHandler((s, e) =>
                     {
+                        if (e.Error != null)
+                        {
+                            return;
+                        }
                         byte[] bytes = e.Result;
                         File.WriteAllBytes(apkFile, bytes);
                     });
@@ -272,8 +277,8 @@ namespace lanraVel
                     }
                     DismissDialog(progress);
                     Intent intent = new Intent(Intent.ActionView);
-                    intent.SetDataAndType(Android.Net.Uri.FromFile(new Java.IO.File(apkFile)), "application/vnd.android.package-archive");
-                    intent.AddFlags(ActivityFlags.NewTask);
+                    intent.SetDataAndType(Android.Support.V4.Content.FileProvider.GetUriForFile(this, PackageName + ".fileprovider", new Java.IO.File(apkFile)), "application/vnd.android.package-archive");
+                    intent.AddFlags(ActivityFlags.NewTask | ActivityFlags.GrantReadUriPermission);
                     StartActivity(intent);
                 }
                 else
