@@ -296,7 +296,9 @@ namespace lanraVel
 									Values["pin"] = Pin;
 									Values["pads"] = JsonConvert.SerializeObject(PADs);
 
-									string response = Encoding.Default.GetString(c.UploadValues(PHPLink, Values));
+									string response;
+									try { response = Encoding.Default.GetString(c.UploadValues(PHPLink, Values)); }
+									catch (WebException ex) { response = ex.Message; }
 
 									if (!response.Contains("OK"))
 									{
@@ -329,7 +331,9 @@ namespace lanraVel
 									Values["pin"] = Pin;
 									Values["pads"] = JsonConvert.SerializeObject(PADs);
 
-									string response = Encoding.Default.GetString(c.UploadValues(PHPLink, Values));
+									string response;
+									try { response = Encoding.Default.GetString(c.UploadValues(PHPLink, Values)); }
+									catch (WebException ex) { response = ex.Message; }
 
 									if (!response.Contains("OK")) { if (response.Contains("LOGIN_ERROR")) { ShowToast("C'è stato un problema durante l'accesso all'account..."); StartActivity(new Intent(this, typeof(Login))); OverridePendingTransition(Resource.Animation.slide_from_right, Resource.Animation.slide_to_left); } else { ShowAlert("Errore!", response); } }
 								}

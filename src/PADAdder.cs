@@ -68,7 +68,9 @@ namespace lanraVel
                 Values["pin"] = MainActivity.Pin;
                 Values["pads"] = JsonConvert.SerializeObject(MainActivity.PADs);
 
-                string response = Encoding.Default.GetString(c.UploadValues(PHPLink, Values));
+                string response;
+                try { response = Encoding.Default.GetString(c.UploadValues(PHPLink, Values)); }
+                catch (WebException ex) { response = ex.Message; }
 
                 if (!response.Contains("OK"))
                 {

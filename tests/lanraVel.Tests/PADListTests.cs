@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using Android.App;
 using Xunit;
 
@@ -61,6 +62,29 @@ namespace lanraVel.Tests
 			Do("click btn_PADAdd");
 			Shows("TextView_Nome TextView \"Garage\"\n        TextView_UUID TextView \"11:22:33:44:55:66\"");
 			Assert.Contains("112233445566", Users);
+		}
+
+		[Fact]
+		public void WithoutTheServerAChangeShowsTheError()
+		{
+			WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:9");
+			foreach (var change in new[] { "0", "1" })
+			{
+				Do("longitem lst_PAD 0");
+				Do("dialog " + change);
+				Do("dialog positive");
+				Printed("Dialog: Errore! | Connection refused");
+				Do("dialog positive");
+			}
+			Do("menu btn_Add");
+			Do("type edt_PADName Garage");
+			Do("type edt_PADUUID 112233445566");
+			Do("click btn_PADAdd");
+			Printed("Dialog: Errore! | Connection refused");
+			Do("dialog positive");
+			Do("back");
+			Shows("[MainActivity]");
+			Assert.DoesNotContain("Garage", Do("screen"));
 		}
 	}
 }
