@@ -1,4 +1,6 @@
-// Stand-in for Android.Animation (see README): an animator leaves its target at the last value.
+// Stand-in for Android.Animation (see README): an animator leaves its target at the last value;
+// one that repeats without end sets it again at each frame the screen draws, until it is cancelled.
+using System.Collections.Generic;
 using Android.Widget;
 
 namespace Android.Animation
@@ -11,8 +13,10 @@ namespace Android.Animation
 
 	public class ObjectAnimator
 	{
+		internal static readonly List<ObjectAnimator> Running = new List<ObjectAnimator>();
 		private Java.Lang.Object target;
 		private Java.Lang.Object last;
+		private int repeatCount;
 
 		public static ObjectAnimator OfObject(Java.Lang.Object target, string propertyName, ITypeEvaluator evaluator, params Java.Lang.Object[] values)
 		{
@@ -21,7 +25,15 @@ namespace Android.Animation
 
 		public ObjectAnimator SetDuration(long duration) { return this; }
 		public void SetRepeatMode(ValueAnimatorRepeatMode value) { }
-		public void SetRepeatCount(int value) { }
-		public void Start() { ((TextView)target).SetTextColor(new Android.Graphics.Color((int)last.Value)); }
+		public void SetRepeatCount(int value) { repeatCount = value; }
+		public void Cancel() { Running.Remove(this); }
+
+		public void Start()
+		{
+			Frame();
+			if (repeatCount == Views.Animations.Animation.Infinite) { Running.Add(this); }
+		}
+
+		internal void Frame() { ((TextView)target).SetTextColor(new Android.Graphics.Color((int)last.Value)); }
 	}
 }

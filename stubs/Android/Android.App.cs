@@ -39,6 +39,7 @@ namespace Android.App
 		public Window Window { get; } = new Window();
 		public MenuInflater MenuInflater { get; } = new MenuInflater();
 		public FragmentManager FragmentManager => new FragmentManager { Activity = this };
+		public bool IsDestroyed { get; private set; }
 
 		protected virtual void OnCreate(Bundle savedInstanceState) { }
 		protected virtual void OnResume() { }
@@ -68,7 +69,7 @@ namespace Android.App
 		}
 
 		internal void Resume() { OnResume(); }
-		internal void Destroy() { OnDestroy(); }
+		internal void Destroy() { IsDestroyed = true; OnDestroy(); }
 	}
 
 	public class ActionBar

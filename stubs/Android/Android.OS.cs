@@ -1,7 +1,15 @@
-// Stand-in for Android.OS (see README): the device's storage under $HOME and its power.
+// Stand-in for Android.OS (see README): bundles, the device's storage under $HOME and its power.
+using System.Collections.Generic;
+
 namespace Android.OS
 {
-	public class Bundle { }
+	public class Bundle
+	{
+		private readonly Dictionary<string, int> ints = new Dictionary<string, int>();
+
+		public void PutInt(string key, int value) { ints[key] = value; }
+		public int GetInt(string key) { return ints.GetValueOrDefault(key); }
+	}
 
 	public class FileUriExposedException : System.Exception
 	{

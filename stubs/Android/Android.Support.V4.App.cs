@@ -13,6 +13,8 @@ namespace Android.Support.V4.App
 
 	public class Fragment : Java.Lang.Object
 	{
+		public Bundle Arguments { get; set; }
+
 		public virtual Android.Views.View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) { return null; }
 	}
 

@@ -60,6 +60,7 @@ namespace Android.App
 				Dialogs.Clear();
 				Off = false;
 				StorageGranted = false;
+				Animation.ObjectAnimator.Running.Clear();
 				Launch(new Intent(Application.Context, mainLauncher));
 				return "";
 			});
@@ -119,6 +120,8 @@ namespace Android.App
 		private static string Screen()
 		{
 			var text = new StringBuilder();
+			// Un fotogramma: le animazioni senza fine rimettono il loro valore
+			foreach (var animator in Animation.ObjectAnimator.Running) { animator.Frame(); }
 			var label = Top.GetType().GetCustomAttribute<ActivityAttribute>()?.Label ?? "";
 			text.AppendLine("[" + Top.GetType().Name + "] " + (Top.Title ?? (label.StartsWith("@string/") ? StringValue(label.Substring(8)) : label)));
 			text.Append(Describe(Top.Content, ""));

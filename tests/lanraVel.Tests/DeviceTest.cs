@@ -86,7 +86,7 @@ namespace lanraVel.Tests
 		}
 
 		// Letture di un PAD: (minuti fa, "prodW,consW,stato,temp,ds1,ds2")
-		protected void Readings(string uuid, params (int MinutesAgo, string Values)[] readings)
+		protected void Readings(string uuid, params (double MinutesAgo, string Values)[] readings)
 		{
 			foreach (var reading in readings)
 			{

@@ -1,5 +1,9 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Net;
+using System.Threading;
+using System.Threading.Tasks;
 using Android.App;
 using Android.Widget;
 using Xunit;
@@ -11,7 +15,7 @@ namespace lanraVel.Tests
 		private string Today => DateTime.Today.ToString("dd/MM/yyyy");
 		private string Page => File.ReadAllText(Path.Combine(Home, "webview.html"));
 
-		private void Open(params (int, string)[] readings)
+		private void Open(params (double, string)[] readings)
 		{
 			Account("luigi@verdi.it", "5678", true, new PAD("Casa", "AABBCCDDEEFF", DateTime.Now));
 			Readings("AABBCCDDEEFF", readings);
@@ -109,6 +113,70 @@ namespace lanraVel.Tests
 			Shows("ll_D LinearLayout\n");
 			Do("click ll_D");
 			Shows("ll_D LinearLayout gone");
+			WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:9");
+			Do("longclick ll_TempDS2");
+			Do("dialog positive");
+			Printed("Dialog: Errore! | Connection refused");
+		}
+
+		[Fact]
+		public async Task HistoryReadsDecimalsInAnyLocale()
+		{
+			Readings("AABBCCDDEEFF", (3, "900,400,1,24.5,21.5,-1000"));
+			var viewer = new PADViewer { db = new SQLite.SQLiteAsyncConnection(Path.Combine(Home, "storia.db")) };
+			PADViewer.CurrentPAD = new PAD("Casa", "AABBCCDDEEFF", DateTime.Now);
+			await viewer.db.CreateTableAsync<Record>();
+			CultureInfo.CurrentCulture = new CultureInfo("en-US");
+			await viewer.DownloadAndInsertRecords(DateTime.Today.AddDays(-1), DateTime.Now);
+			var record = await viewer.db.Table<Record>().FirstAsync();
+			Assert.Equal((24.5f, 21.5f), (record.Temp, record.DS1));
+		}
+
+		// Il viewer aggiorna i valori 355 secondi dopo la lettura mostrata: qui è di 5,6 minuti (336 secondi) fa
+		[Fact]
+		public void TheNextRefreshRecoloursTheValues()
+		{
+			Open((5.6, "900,400,1,24.5,-1000,-1000"));
+			Shows("lbl_ProdW TextView \"900\" color=#FF006400");
+			Readings("AABBCCDDEEFF", (0, "300,700,1,24.0,-1000,-1000"));
+			Shows("lbl_ProdW TextView \"300\" color=#FF323232");
+			Shows("lbl_ConsW TextView \"700\" color=#FF8B0000");
+		}
+
+		[Fact]
+		public void ALeftPADIsRefreshedNoMore()
+		{
+			Account("luigi@verdi.it", "5678", true, new PAD("Casa", "AABBCCDDEEFF", DateTime.Now), new PAD("Ufficio", "A1B2C3D4E5F6", DateTime.Now));
+			var refresh = DateTime.Now.AddSeconds(360 - 336);
+			Readings("AABBCCDDEEFF", (5.6, "900,400,1,24.5,-1000,-1000"));
+			Readings("A1B2C3D4E5F6", (1, "111,222,1,20.0,-1000,-1000"));
+			Device.Start(typeof(MainActivity));
+			Shows("TextView_Nome TextView \"Ufficio\"");
+			Do("item lst_PAD 0");
+			Shows("menu mnu_ActualView \"Visualizzazione dettagliata\"\n");
+			Do("back");
+			Do("item lst_PAD 1");
+			Shows("[PADViewer] lanraVel - Ufficio");
+			while (DateTime.Now < refresh) { Thread.Sleep(100); }
+			using (var db = new SQLite.SQLiteConnection(Path.Combine(Home, "Documents", "AABBCCDDEEFF.db")))
+			{
+				Assert.Equal(1, db.Table<Record>().Count());
+			}
+		}
+
+		// Dura più di sei minuti: il nuovo tentativo viene 355 secondi dopo quello fallito
+		[Fact]
+		public void AFailedRefreshIsTriedAgain()
+		{
+			Open((5.6, "900,400,1,24.5,-1000,-1000"));
+			var server = WebRequest.DefaultWebProxy;
+			WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:9");
+			Printed("AppCenter evento: PADViewer_Refresh: ");
+			var retry = DateTime.Now.AddSeconds(350);
+			WebRequest.DefaultWebProxy = server;
+			Readings("AABBCCDDEEFF", (0, "300,700,1,24.0,-1000,-1000"));
+			while (DateTime.Now < retry) { Thread.Sleep(100); }
+			Shows("lbl_ProdW TextView \"300\"");
 		}
 
 		[Theory]

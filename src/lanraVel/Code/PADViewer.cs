@@ -20,6 +20,7 @@ using System.IO;
 using System.Net;
 using System.Collections.Specialized;
 using System.Collections.Generic;
+using System.Globalization;
 using Android.Animation;
 using Android.Views.Animations;
 
@@ -88,6 +89,7 @@ namespace lanraVel
 
 		public float LastProdAngle;
 		public float LastConsAngle;
+		public List<ObjectAnimator> ColorAnimators = new List<ObjectAnimator>();
 
 		protected override async void OnCreate(Bundle savedInstanceState)
 		{
@@ -301,9 +303,9 @@ namespace lanraVel
 					var ProdW = int.Parse(split[1]);
 					var ConsW = int.Parse(split[2]);
 					var Stato = int.Parse(split[3]);
-					var Temp = float.Parse(split[4].Replace(".", ","));
-					var DS1 = float.Parse(split[5].Replace(".", ","));
-					var DS2 = float.Parse(split[6].Replace(".", ","));
+					var Temp = float.Parse(split[4], CultureInfo.InvariantCulture);
+					var DS1 = float.Parse(split[5], CultureInfo.InvariantCulture);
+					var DS2 = float.Parse(split[6], CultureInfo.InvariantCulture);
 					var R = new Record() { ProdW = ProdW, ConsW = ConsW, Stato = Stato, DataInserimento = Data, Temp = Temp, DS1 = DS1, DS2 = DS2 };
 					Records.Add(R);
 				}
@@ -451,7 +453,9 @@ namespace lanraVel
 						["pin"] = MainActivity.Pin,
 						["pads"] = Newtonsoft.Json.JsonConvert.SerializeObject(MainActivity.PADs)
 					};
-					string Result = Encoding.Default.GetString(client.UploadValues(posturl, parameters));
+					string Result;
+					try { Result = Encoding.Default.GetString(client.UploadValues(posturl, parameters)); }
+					catch (WebException ex) { Result = ex.Message; }
 					if (!Result.Contains("OK"))
 					{
 						if (Result.Contains("LOGIN_ERROR"))
@@ -677,6 +681,10 @@ namespace lanraVel
 
 						lbl_DiffW.Text = Math.Abs(int.Parse(splitted[0]) - int.Parse(splitted[1])).ToString();
 
+						//Ferma le animazioni dei colori del Refresh precedente
+						foreach (var colorAnim in ColorAnimators) { colorAnim.Cancel(); }
+						ColorAnimators.Clear();
+
 						if (int.Parse(splitted[0]) == int.Parse(splitted[1]))
 						{
 							if (lbl_ProdW.Animation != null)
@@ -821,6 +829,7 @@ namespace lanraVel
 			{
 				Refreshed = true;
 				MainActivity.TrackEvent("PADViewer_Refresh: " + ex.ToString());
+				PrepareNextRefresh(DateTime.Now);
 			}
 		}
 
@@ -988,6 +997,7 @@ namespace lanraVel
 			if (Difference > 0)
 			{
 				await PutTaskDelay(Difference);
+				if (IsDestroyed) { return; }
 				await Refresh();
 				await RefreshGauge();
 			}
@@ -1120,6 +1130,7 @@ namespace lanraVel
 			colorAnim.SetRepeatMode(Android.Animation.ValueAnimatorRepeatMode.Reverse);
 			colorAnim.SetRepeatCount(Animation.Infinite);
 			colorAnim.Start();
+			ColorAnimators.Add(colorAnim);
 		}
 
 		public async Task<string> GETRequest(string url)
