@@ -17,8 +17,6 @@ namespace Android.Net
 
 		internal Uri(string uri) { this.uri = uri; }
 
-		public static Uri FromFile(Java.IO.File file) { return new Uri("file://" + file.AbsolutePath); }
-
 		public override string ToString() { return uri; }
 	}
 }
