@@ -154,13 +154,13 @@ namespace lanraVel
 			img_HourMinus = FindViewById<ImageView>(Resource.Id.img_HourMinus);
 			img_HourMinus.Click += (c, d) =>
 			{
-				SubtractHours();
+				SubtractDay();
 			};
 
 			img_HourAdd = FindViewById<ImageView>(Resource.Id.img_HourAdd);
 			img_HourAdd.Click += (c, d) =>
 			{
-				AddHours();
+				AddDay();
 			};
 
 			img_ChartMode = FindViewById<ImageView>(Resource.Id.img_ChartMode);
@@ -281,14 +281,13 @@ namespace lanraVel
 
 		public async Task DownloadAndInsertRecords(DateTime FromDate, DateTime ToDate)
 		{
-			string posturl = MainActivity.Website + "OttieniDB.php";
-			string postparams = "?";
-			postparams += "pad=" + Uri.EscapeDataString(CurrentPAD.DeviceUUID);
-			postparams += "&fromdate=" + Uri.EscapeDataString(FromDate.ToString("yyyy-MM-dd HH:mm:ss"));
-			postparams += "&todate=" + Uri.EscapeDataString(ToDate.ToString("yyyy-MM-dd HH:mm:ss"));
-			postparams += "&trifase=" + CurrentPAD.Trifase.ToString().ToLower();
-			var task = await GETRequest(posturl + postparams);
-			var Result = task;
+			string url = MainActivity.Website + "OttieniDB.php";
+			string parameters = "?";
+			parameters += "pad=" + Uri.EscapeDataString(CurrentPAD.DeviceUUID);
+			parameters += "&fromdate=" + Uri.EscapeDataString(FromDate.ToString("yyyy-MM-dd HH:mm:ss"));
+			parameters += "&todate=" + Uri.EscapeDataString(ToDate.ToString("yyyy-MM-dd HH:mm:ss"));
+			parameters += "&trifase=" + CurrentPAD.Trifase.ToString().ToLower();
+			var Result = await GETRequest(url + parameters);
 			if (Result.Contains("PAD_ERROR"))
 			{
 				return;
@@ -338,7 +337,7 @@ namespace lanraVel
 			frag.Show(FragmentManager, "DateDialogTAG");
 		}
 
-		public void SubtractHours()
+		public void SubtractDay()
 		{
 			FromTime = StartOfDay(FromTime.AddDays(-1));
 			ToTime = EndOfDay(FromTime);
@@ -346,7 +345,7 @@ namespace lanraVel
 			RefreshChart();
 		}
 
-		public void AddHours()
+		public void AddDay()
 		{
 			FromTime = StartOfDay(FromTime.AddDays(1));
 			ToTime = EndOfDay(FromTime);
@@ -505,12 +504,11 @@ namespace lanraVel
 				n_cons.SetPadding(padding, padding, padding, padding);
 
 				await PutTaskDelay(500);
-				string posturl = MainActivity.Website + "OttieniValori.php";
-				string postparams = "?pad=" + Uri.EscapeDataString(CurrentPAD.DeviceUUID);
-				postparams += "&excludeSC=false";
-				postparams += "&trifase=" + CurrentPAD.Trifase.ToString().ToLower();
-				var task = await GETRequest(posturl + postparams);
-				var Result = task;
+				string url = MainActivity.Website + "OttieniValori.php";
+				string parameters = "?pad=" + Uri.EscapeDataString(CurrentPAD.DeviceUUID);
+				parameters += "&excludeSC=false";
+				parameters += "&trifase=" + CurrentPAD.Trifase.ToString().ToLower();
+				var Result = await GETRequest(url + parameters);
 				if (!Result.Contains("PAD_ERROR"))
 				{
 					var split = Newtonsoft.Json.JsonConvert.DeserializeObject<string[]>(Result);
@@ -526,9 +524,9 @@ namespace lanraVel
 					RotateGauge(ref n_cons, TotDif, YellowCons, GreenCons, 750, ref LastConsAngle, true);
 				}
 			}
-			catch (Exception eb)
+			catch (Exception ex)
 			{
-				MainActivity.TrackEvent("PADViewer_RefreshGauge: " + eb.ToString());
+				MainActivity.TrackEvent("PADViewer_RefreshGauge: " + ex.ToString());
 			}
 		}
 
@@ -587,7 +585,7 @@ namespace lanraVel
 					lbl_InfoTempDS2 = pager.FindViewById<TextView>(Resource.Id.lbl_InfoTempDS2);
 					lbl_InfoTempDS2.Text = CurrentPAD.Temp2;
 				}
-				catch (Exception ez)
+				catch (Exception)
 				{
 				}
 			}
@@ -597,24 +595,23 @@ namespace lanraVel
 			{
 				await PutTaskDelay(100);
 				var query = db.Table<Record>();
-				int count = (int)await query.CountAsync();
+				int count = await query.CountAsync();
 
 				if (count == 0)
 				{
-					await DownloadAndInsertRecords(new DateTime(DateTime.Now.AddDays(-365).Ticks), DateTime.Now);
+					await DownloadAndInsertRecords(DateTime.Now.AddDays(-365), DateTime.Now);
 				}
 				else
 				{
-					var lastRecord = await query.ElementAtAsync(((int)count) - 1);
+					var lastRecord = await query.ElementAtAsync(count - 1);
 					var lastRecordTime = lastRecord.DataInserimento;
-					await DownloadAndInsertRecords(new DateTime(lastRecordTime.Add(TimeSpan.FromMinutes(1)).Ticks), DateTime.Now);
+					await DownloadAndInsertRecords(lastRecordTime.Add(TimeSpan.FromMinutes(1)), DateTime.Now);
 				}
 				await PutTaskDelay(50);
-				string posturl = MainActivity.Website + "OttieniValori.php";
-				string postparams = "?pad=" + Uri.EscapeDataString(CurrentPAD.DeviceUUID);
-				postparams += "&trifase=" + CurrentPAD.Trifase.ToString().ToLower();
-				var task = await GETRequest(posturl + postparams);
-				var Result = task;
+				string url = MainActivity.Website + "OttieniValori.php";
+				string parameters = "?pad=" + Uri.EscapeDataString(CurrentPAD.DeviceUUID);
+				parameters += "&trifase=" + CurrentPAD.Trifase.ToString().ToLower();
+				var Result = await GETRequest(url + parameters);
 				if (Result.Contains("PAD_ERROR"))
 				{
 					ShowToast("Dati del PAD non ottenuti!");
@@ -638,7 +635,7 @@ namespace lanraVel
 
 					int StatoInt = 0;
 					try { StatoInt = int.Parse(splitted[7].Trim()); }
-					catch (Exception ez)  { }
+					catch (Exception)  { }
 					if (StatoInt > 95)
 					{
 						lbl_InfoTemp.Text = "Informazioni";
@@ -664,7 +661,7 @@ namespace lanraVel
 								splitted[8] = " - ";
 							}
 						}
-						catch (Exception ez) { }
+						catch (Exception) { }
 						lbl_Stato.Text = splitted[8].Trim();
 					}
 					else
@@ -1006,9 +1003,9 @@ namespace lanraVel
 		public static string CalculateDTString(DateTime dt)
 		{
 			TimeSpan tSpan = new TimeSpan(DateTime.Now.Ticks - dt.Ticks);
-			double DaysAbs = Math.Abs(tSpan.TotalSeconds);
+			double SecondsAbs = Math.Abs(tSpan.TotalSeconds);
 
-			if (DaysAbs < 60)
+			if (SecondsAbs < 60)
 			{
 				if (tSpan.Seconds != 1)
 				{
@@ -1019,31 +1016,31 @@ namespace lanraVel
 					return "un secondo fa";
 				}
 			}
-			if (DaysAbs < 120)
+			if (SecondsAbs < 120)
 			{
 				return "un minuto fa";
 			}
-			else if (DaysAbs < 3600)
+			else if (SecondsAbs < 3600)
 			{
 				return tSpan.Minutes.ToString() + " minuti fa";
 			}
-			else if (DaysAbs < 7200)
+			else if (SecondsAbs < 7200)
 			{
 				return "un ora fa";
 			}
-			else if (DaysAbs < 86400)
+			else if (SecondsAbs < 86400)
 			{
 				return tSpan.Hours.ToString() + " ore fa";
 			}
-			else if (DaysAbs < 172800)
+			else if (SecondsAbs < 172800)
 			{
 				return "ieri";
 			}
-			else if (DaysAbs < 2592000)
+			else if (SecondsAbs < 2592000)
 			{
 				return tSpan.Days.ToString() + " giorni fa";
 			}
-			else if (DaysAbs < 31104000)
+			else if (SecondsAbs < 31104000)
 			{
 				int months = Convert.ToInt32(Math.Floor((double)tSpan.Days / 30));
 				if (months > 1)
@@ -1082,7 +1079,7 @@ namespace lanraVel
 					Element.Text = " - ";
 				}
 			}
-			catch (Exception ez)
+			catch (Exception)
 			{
 
 			}
@@ -1137,20 +1134,19 @@ namespace lanraVel
 		{
 			try
 			{
-				var gettingrequest = (HttpWebRequest)WebRequest.Create(url);
-				gettingrequest.Method = WebRequestMethods.Http.Get;
-				byte[] postparams = Encoding.UTF8.GetBytes("");
-				gettingrequest.ContentLength = postparams.Length;
-				gettingrequest.UserAgent = "lanraVel User-Agent";
-				gettingrequest.KeepAlive = false;
+				var request = (HttpWebRequest)WebRequest.Create(url);
+				request.Method = WebRequestMethods.Http.Get;
+				byte[] sentData = Encoding.UTF8.GetBytes("");
+				request.ContentLength = sentData.Length;
+				request.UserAgent = "lanraVel User-Agent";
+				request.KeepAlive = false;
 
-				var getresponse = await gettingrequest.GetResponseAsync();
-				var httpResponse = (HttpWebResponse)getresponse;
+				var httpResponse = (HttpWebResponse)await request.GetResponseAsync();
 				var streamReader = new StreamReader(httpResponse.GetResponseStream());
 				var retString = await streamReader.ReadToEndAsync();
 				return retString.Trim();
 			}
-			catch (Exception ez)
+			catch (Exception)
 			{
 				return "";
 			}
@@ -1164,7 +1160,7 @@ namespace lanraVel
 		private int ConvertDpToPixel(float dp)
 		{
 			var px = (int)(dp * Android.App.Application.Context.Resources.DisplayMetrics.Density);
-			return (int)px;
+			return px;
 		}
 
 		public class MMWebViewClient : WebViewClient
