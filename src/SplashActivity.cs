@@ -87,8 +87,7 @@ namespace lanraVel
                 if (isOnline == true)
                 {
                     string WEBlink = MainActivity.Website + "ServiceOnline.txt";
-                    string response1 = await GETRequest(WEBlink);
-                    response = response1;
+                    response = await GETRequest(WEBlink);
                     isOnline = response != "";
                 }
 
@@ -96,8 +95,7 @@ namespace lanraVel
 
                 if (isOnline == true)
                 {
-                    var text = response.ToString();
-                    if (text.Contains("0"))
+                    if (response.Contains("0"))
                     {
                         var alert = new AlertDialog.Builder(this);
                         alert.SetCancelable(false);
@@ -158,8 +156,8 @@ namespace lanraVel
                 progress.Show();
                 await PutTaskDelay(1000);
 
-                var status1 = await CrossPermissions.Current.CheckPermissionStatusAsync<StoragePermission>();
-                if (status1 == PermissionStatus.Granted)
+                status = await CrossPermissions.Current.CheckPermissionStatusAsync<StoragePermission>();
+                if (status == PermissionStatus.Granted)
                 {
                     string[] filesDownload = Directory.GetFiles(Path, "com.lanravel-*");
                     foreach (string downloaded in filesDownload)
@@ -168,17 +166,16 @@ namespace lanraVel
                     }
                 }
 
-                string CurrentVersion = (Android.App.Application.Context.PackageManager.GetPackageInfo(Android.App.Application.Context.PackageName, 0).VersionName);
+                string CurrentVersion = Android.App.Application.Context.PackageManager.GetPackageInfo(Android.App.Application.Context.PackageName, 0).VersionName;
                 CurrentVersion = CurrentVersion.Replace(",", "").Replace(".", "").Replace(" ", "");
                 string WEBlink = MainActivity.Website + "LatestVersion.txt";
                 string Response = await GETRequest(WEBlink);
                 string NewVersion = Response.Replace(",", "").Replace(".", "").Replace(" ", "");
-                string WEBlink2 = MainActivity.Website + "ImportantUpdate.txt";
-                string Response2 = await GETRequest(WEBlink2);
+                string WEBlinkImportant = MainActivity.Website + "ImportantUpdate.txt";
+                string ImportantUpdate = await GETRequest(WEBlinkImportant);
 
-                string WEBlinkToDownload = MainActivity.Website + "LatestVersionChangelog.txt";
-                string ToBeDownloaded = await GETRequest(WEBlinkToDownload);
-                string Changelog = ToBeDownloaded;
+                string WEBlinkChangelog = MainActivity.Website + "LatestVersionChangelog.txt";
+                string Changelog = await GETRequest(WEBlinkChangelog);
                 if (Changelog != "")
                 {
                     Changelog += "\n";
@@ -190,7 +187,7 @@ namespace lanraVel
                     //Show available update.
                     var alert = new AlertDialog.Builder(this);
                     alert.SetCancelable(false);
-                    if (Response2.Contains("0"))
+                    if (ImportantUpdate.Contains("0"))
                     {
                         alert.SetTitle("Nuovo aggiornamento disponibile!");
                     }
@@ -203,7 +200,7 @@ namespace lanraVel
                     {
                         await UpdateApp(Response);
                     });
-                    if (Response2.Contains("0"))
+                    if (ImportantUpdate.Contains("0"))
                     {
                         alert.SetNegativeButton("Non ora", async (senderAlert, args) =>
                         {
@@ -255,19 +252,18 @@ namespace lanraVel
                 string apkFile = System.IO.Path.Combine(Path, FileName);
 
                 var url = new System.Uri(MainActivity.Website + "APK/" + FileName);
-                var status1 = await CrossPermissions.Current.CheckPermissionStatusAsync<StoragePermission>();
-                if (status1 == PermissionStatus.Granted)
+                status = await CrossPermissions.Current.CheckPermissionStatusAsync<StoragePermission>();
+                if (status == PermissionStatus.Granted)
                 {
                     WebClient client = new WebClient();
-                    client.DownloadDataCompleted += new DownloadDataCompletedEventHandler((s, e) =>
+                    client.DownloadDataCompleted += (s, e) =>
                     {
                         if (e.Error != null)
                         {
                             return;
                         }
-                        byte[] bytes = e.Result;
-                        File.WriteAllBytes(apkFile, bytes);
-                    });
+                        File.WriteAllBytes(apkFile, e.Result);
+                    };
                     await client.DownloadDataTaskAsync(url);
                     await PutTaskDelay(500);
                     if (!HasMatchingSignature(apkFile))
@@ -329,8 +325,8 @@ namespace lanraVel
                 var request = (HttpWebRequest)WebRequest.Create(url);
                 request.Method = "GET";
 
-                byte[] postBytes = Encoding.UTF8.GetBytes("");
-                request.ContentLength = postBytes.Length;
+                byte[] sentData = Encoding.UTF8.GetBytes("");
+                request.ContentLength = sentData.Length;
                 request.UserAgent = "lanraVel User-Agent";
                 request.KeepAlive = false;
 
