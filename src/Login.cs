@@ -222,8 +222,8 @@ namespace lanraVel
 			{
 				HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(url);
 				request.Method = "GET";
-				var Null = Encoding.UTF8.GetBytes("");
-				request.ContentLength = Null.Length;
+				byte[] sentData = Encoding.UTF8.GetBytes("");
+				request.ContentLength = sentData.Length;
 				request.UserAgent = "lanraVel User-Agent";
 				request.KeepAlive = false;
 

@@ -388,9 +388,7 @@ namespace lanraVel
 					temp.Append(' ');
 			}
 
-			string output = temp.ToString();
-
-            Microsoft.AppCenter.Analytics.Analytics.TrackEvent(output);
+            Microsoft.AppCenter.Analytics.Analytics.TrackEvent(temp.ToString());
         } 
 
 		//La richiesta GET
@@ -400,8 +398,8 @@ namespace lanraVel
 			{
 				HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(url);
 				request.Method = "GET";
-				var Null = Encoding.UTF8.GetBytes("");
-				request.ContentLength = Null.Length;
+				byte[] sentData = Encoding.UTF8.GetBytes("");
+				request.ContentLength = sentData.Length;
 				request.UserAgent = "lanraVel User-Agent";
 				request.KeepAlive = false;
 
@@ -475,7 +473,7 @@ namespace lanraVel
 			//UUID
 			TextView Device_UUID = row.FindViewById<TextView>(Resource.Id.TextView_UUID);
 			string TmpUUID = mItems[position].DeviceUUID;
-			for (int i = 2; i < TmpUUID.Length; i = i + 2 + 1)
+			for (int i = 2; i < TmpUUID.Length; i += 3)
 			{
 				TmpUUID = TmpUUID.Insert(i, ":");
 			}

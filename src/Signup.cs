@@ -9,7 +9,6 @@ using Android.Content.PM;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
-using System.Text;
 
 namespace lanraVel
 {
